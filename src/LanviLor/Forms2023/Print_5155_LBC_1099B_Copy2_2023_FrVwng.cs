@@ -1,0 +1,197 @@
+using FireFormData.Forms2023;
+using FireFormInterfaces;
+using FireFormInterfaces.Forms2023;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+
+namespace LanviLor.Forms2023;
+
+/// <summary>
+/// Printer for the 1099-B template embedded under RESOURCE_NAME. FORMS_PER_PAGE must match the
+/// number of numbered form slots in that template.
+/// </summary>
+[FormType("1099-B")]
+[FormYear(2023)]
+[Print("5155_LBC-1099B-Copy2-2023-FrVwng.pdf")]
+public class Print_5155_LBC_1099B_Copy2_2023_FrVwng : IPrint
+{
+    public const string RESOURCE_NAME = "34d74169-889c-4eaa-a2be-d32563057387";
+    /// <summary>
+    /// With one slot, both fill modes give every recipient its own page, and "#" fields get the
+    /// suffix 1.
+    /// </summary>
+    public const int FORMS_PER_PAGE = 1;
+
+	/// <summary>
+	/// Keeps only items that implement I_1099_B, in input order, and drops the rest without error.
+	/// Items must be non-null, because GetType is called on each.
+	/// </summary>
+	public List<I_1099_B> ExtractOperableItems(List<object> objects)
+    {
+        Type requiredType = typeof(I_1099_B);
+
+        List<I_1099_B> result = objects
+            .Where(q => requiredType.IsAssignableFrom(q.GetType()))
+            .Select(q => (I_1099_B)q)
+            .ToList();
+
+        return result;
+    }
+
+    public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
+    {
+        List<I_1099_B> operableItems = ExtractOperableItems(forms);
+        // Throws before the template is loaded, so an empty list or one with no 1099-B items
+        // produces nothing.
+        if (operableItems.Count == 0)
+        {
+            throw new Exception("No printable forms found");
+        }
+
+        List<List<FieldData>> data = new List<List<FieldData>>();
+
+        foreach (I_1099_B form in operableItems)
+        {
+            // The cast gives null for an I_1099_B that is not a _1099_B, and ToFieldData then
+            // throws, so items must be the concrete type.
+            _1099_B f = form as _1099_B;
+            List<FieldData> row = f.ToFieldData();
+            data.Add(row);
+        }
+
+        // Original forms repeat one recipient in every slot of a page. Other kinds run through
+        // recipients in order.
+        data = FillFormsData(data, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Original, parameters.DefaultData);
+
+        Assembly _assembly = Assembly.GetExecutingAssembly();
+        Stream resource = _assembly.GetManifestResourceStream(RESOURCE_NAME);
+        Generate g = new Generate(resource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.SSA_2881);
+
+        foreach (List<FieldData> row in data)
+        {
+            g.ApplyDataToPage(row);
+        }
+
+        string resultPath = Path.GetTempFileName();
+        g.Save(resultPath);
+
+        // Copying the bytes keeps the stream readable after the temp file is deleted.
+        MemoryStream ms = new MemoryStream(File.ReadAllBytes(resultPath));
+        ms.Position = 0;
+
+        File.Delete(resultPath);
+
+        return ms;
+    }
+    public void Print(List<object> forms, PrintParameters parameters)
+    {
+        List<I_1099_B> operableItems = ExtractOperableItems(forms);
+        if (operableItems.Count == 0)
+        {
+            throw new Exception("No printable forms found");
+        }
+
+        List<List<FieldData>> data = new List<List<FieldData>>();
+
+        foreach (I_1099_B form in operableItems)
+        {
+            _1099_B f = form as _1099_B;
+            List<FieldData> row = f.ToFieldData();
+            data.Add(row);
+        }
+
+        data = FillFormsData(data, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Original, parameters.DefaultData);
+
+        Assembly _assembly = Assembly.GetExecutingAssembly();
+        Stream resource = _assembly.GetManifestResourceStream(RESOURCE_NAME);
+        Generate g = new Generate(resource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.SSA_2881);
+
+        foreach (List<FieldData> row in data)
+        {
+            g.ApplyDataToPage(row);
+        }
+
+        List<string> paths = g.SaveToFiles();
+        Render r = new Render(paths, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
+        r.PrintPdf();
+    }
+
+    /// <summary>
+    /// Returns one field list per page. A field whose name contains "#" gets its slot number
+    /// appended, e.g. "Amount#" in slot 1 becomes "Amount#1".
+    /// </summary>
+    private List<List<FieldData>> FillFormsData(List<List<FieldData>> data, int numberOfFormsPerPage, bool sameRecipientPerPage, List<FieldData> defaultData)
+    {
+        List<List<FieldData>> result = new List<List<FieldData>>();
+
+        if (sameRecipientPerPage)
+        {
+            foreach (var item in data)
+            {
+                List<FieldData> currentPage = new List<FieldData>();
+                for (int i = 1; i <= numberOfFormsPerPage; i++)
+                {
+                    foreach (FieldData field in item)
+                    {
+                        FieldData c = field.Clone();
+                        if (c.Name.Contains("#"))
+                        {
+                            c.Name += i;
+                        }
+                        currentPage.Add(c);
+                    }
+                    // Default fields are added unrenamed once per slot.
+                    if (defaultData.Count>0)
+                    {
+                        currentPage.AddRange(defaultData);
+                    }
+                }
+                result.Add(currentPage);
+            }
+        }
+        else
+        {
+            int formNo = 1;
+            List<FieldData> current = new List<FieldData>();
+            foreach (List<FieldData> row in data)
+            {
+                foreach (FieldData field in row)
+                {
+                    FieldData c = field.Clone();
+                    if (c.Name.Contains("#"))
+                    {
+                        c.Name += formNo;
+                    }
+                    current.Add(c);
+                }
+                if (defaultData.Count > 0)
+                {
+                    // Only defaults whose name ends with the slot number are used. For slot 1 this
+                    // also matches names ending in 11 or 21.
+                    List<FieldData> df = defaultData.Where(q => q.Name.EndsWith(formNo.ToString())).ToList();
+                    current.AddRange(df);
+                }
+                if (formNo>=numberOfFormsPerPage)
+                {
+                    result.Add(current);
+                    // Reset to 0 so that the increment below starts the next page at slot 1.
+                    formNo = 0;
+                    current = new List<FieldData>();
+                }
+                formNo++;
+            }
+
+            // With one slot, every row closes its own page here, so this branch only catches a
+            // partial page when there are more slots.
+            if (current.Count > 0)
+            {
+                result.Add(current);
+            }
+        }
+
+        return result;
+    }
+}
