@@ -880,10 +880,10 @@ namespace FireFormData.Forms2023
 
             ValidateTrue(
                 ((!Profit_loss_closed_contracts_.IsEmpty() || !loss_open_contracts_17_.IsEmpty() || !loss_open_contracts_18_.IsEmpty() || !Aggregate_profit_loss_contracts_.IsEmpty())
-                && !(Date_acquired_.IsEmpty() && Date_sold_.IsEmpty() && Proceeds_.IsEmpty() && Cost_other_basis_.IsEmpty() && Accrued_market_discount_.IsEmpty() && Wash_loss_disallowed_.IsEmpty()
+                && (!(Date_acquired_.IsEmpty() && Date_sold_.IsEmpty() && Proceeds_.IsEmpty() && Cost_other_basis_.IsEmpty() && Accrued_market_discount_.IsEmpty() && Wash_loss_disallowed_.IsEmpty()
                 && !Short_term_gain_or_loss_.IsTrue() && !Long_term_gain_or_loss_.IsTrue() && !Ordinary_.IsTrue() && !Collectibles_.IsTrue() && !QOF_.IsTrue()
                 && !noncovered_security_.IsTrue() && !Gross_proceeds_.IsTrue() && !Net_proceeds_.IsTrue() && !loss_not_allowed_1d_.IsTrue()
-                && !basis_reported_toIRS_.IsTrue() && Bartering_.IsEmpty()) || !Applicable_checkbox_.IsEmpty()),
+                && !basis_reported_toIRS_.IsTrue() && Bartering_.IsEmpty()) || !Applicable_checkbox_.IsEmpty())),
 
 
                     "If Boxes 8, 9, 10, or 11 are completed, then Boxes 1b-3, 5-7, 12-13, and “Applicable checkbox on Form 8949” should not be used.  ",
