@@ -82,8 +82,11 @@ namespace LanviLor
                 foreach (byte[] page in _pages)
                 {
                     PdfReader reader = new PdfReader(page);
+                    // The page's fields are flattened; an AcroForm left behind would make PdfCopy
+                    // refer to a form it never writes.
+                    reader.Catalog.Remove(PdfName.Acroform);
                     copy.AddPage(copy.GetImportedPage(reader, 1));
-                    reader.Close();
+                    copy.FreeReader(reader);
                 }
                 document.Close();
             }
