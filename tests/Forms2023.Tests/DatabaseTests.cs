@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -112,6 +113,26 @@ namespace Forms2023.Tests
             Assert.Null(((_1099_B)fetched[0]).RECIPIENTS_name2_);
             Assert.Equal("Changed", ((_1099_B)fetched[1]).RECIPIENTS_name2_);
             Assert.Null(((_1099_B)fetched[1]).Proceeds_);
+        }
+
+        [Fact]
+        public void AmountsAndDatesStoreTheSameUnderADayFirstCommaCulture()
+        {
+            IDatabaseOperations operations = Operations(NewDatabase());
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.True(operations.Insert(new List<object> { Records.Valid(1) }).Success);
+                List<object> fetched = Fresh(1);
+                Assert.True(operations.Select(fetched).Success);
+                Assert.Equal(1500.25m, ((_1099_B)fetched[0]).Proceeds_);
+                Assert.Equal(new DateTime(2022, 3, 1), ((_1099_B)fetched[0]).Date_acquired_);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

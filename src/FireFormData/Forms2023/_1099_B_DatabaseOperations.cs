@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.Data.SqlClient;
+using System.Globalization;
 using System.Linq;
 using FireFormInterfaces;
 using FireFormInterfaces.Forms2023;
@@ -891,7 +892,7 @@ namespace FireFormData.Forms2023
 
                 if (columns.Contains("State_tax_withheld_a_"))
                 {
-                    row["State_tax_withheld_a_"] = dataItem.State_tax_withheld_a_;
+                    row["State_tax_withheld_a_"] = dataItem.State_tax_withheld_a_?.ToString(CultureInfo.InvariantCulture);
                 }
 
 
@@ -903,7 +904,7 @@ namespace FireFormData.Forms2023
 
                 if (columns.Contains("State_tax_withheld_b_"))
                 {
-                    row["State_tax_withheld_b_"] = dataItem.State_tax_withheld_b_;
+                    row["State_tax_withheld_b_"] = dataItem.State_tax_withheld_b_?.ToString(CultureInfo.InvariantCulture);
                 }
 
 
@@ -921,37 +922,37 @@ namespace FireFormData.Forms2023
 
                 if (columns.Contains("Cost_other_basis_"))
                 {
-                    row["Cost_other_basis_"] = dataItem.Cost_other_basis_;
+                    row["Cost_other_basis_"] = dataItem.Cost_other_basis_?.ToString(CultureInfo.InvariantCulture);
                 }
 
 
                 if (columns.Contains("Profit_loss_closed_contracts_"))
                 {
-                    row["Profit_loss_closed_contracts_"] = dataItem.Profit_loss_closed_contracts_;
+                    row["Profit_loss_closed_contracts_"] = dataItem.Profit_loss_closed_contracts_?.ToString(CultureInfo.InvariantCulture);
                 }
 
 
                 if (columns.Contains("loss_open_contracts_17_"))
                 {
-                    row["loss_open_contracts_17_"] = dataItem.loss_open_contracts_17_;
+                    row["loss_open_contracts_17_"] = dataItem.loss_open_contracts_17_?.ToString(CultureInfo.InvariantCulture);
                 }
 
 
                 if (columns.Contains("loss_open_contracts_18_"))
                 {
-                    row["loss_open_contracts_18_"] = dataItem.loss_open_contracts_18_;
+                    row["loss_open_contracts_18_"] = dataItem.loss_open_contracts_18_?.ToString(CultureInfo.InvariantCulture);
                 }
 
 
                 if (columns.Contains("Aggregate_profit_loss_contracts_"))
                 {
-                    row["Aggregate_profit_loss_contracts_"] = dataItem.Aggregate_profit_loss_contracts_;
+                    row["Aggregate_profit_loss_contracts_"] = dataItem.Aggregate_profit_loss_contracts_?.ToString(CultureInfo.InvariantCulture);
                 }
 
 
                 if (columns.Contains("Bartering_"))
                 {
-                    row["Bartering_"] = dataItem.Bartering_;
+                    row["Bartering_"] = dataItem.Bartering_?.ToString(CultureInfo.InvariantCulture);
                 }
 
 
@@ -969,13 +970,13 @@ namespace FireFormData.Forms2023
 
                 if (columns.Contains("Proceeds_"))
                 {
-                    row["Proceeds_"] = dataItem.Proceeds_;
+                    row["Proceeds_"] = dataItem.Proceeds_?.ToString(CultureInfo.InvariantCulture);
                 }
 
 
                 if (columns.Contains("Date_sold_"))
                 {
-                    row["Date_sold_"] = dataItem.Date_sold_;
+                    row["Date_sold_"] = dataItem.Date_sold_?.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
                 }
 
 
@@ -993,7 +994,7 @@ namespace FireFormData.Forms2023
 
                 if (columns.Contains("Date_acquired_"))
                 {
-                    row["Date_acquired_"] = dataItem.Date_acquired_;
+                    row["Date_acquired_"] = dataItem.Date_acquired_?.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
                 }
 
 
@@ -1005,19 +1006,19 @@ namespace FireFormData.Forms2023
 
                 if (columns.Contains("Accrued_market_discount_"))
                 {
-                    row["Accrued_market_discount_"] = dataItem.Accrued_market_discount_;
+                    row["Accrued_market_discount_"] = dataItem.Accrued_market_discount_?.ToString(CultureInfo.InvariantCulture);
                 }
 
 
                 if (columns.Contains("Wash_loss_disallowed_"))
                 {
-                    row["Wash_loss_disallowed_"] = dataItem.Wash_loss_disallowed_;
+                    row["Wash_loss_disallowed_"] = dataItem.Wash_loss_disallowed_?.ToString(CultureInfo.InvariantCulture);
                 }
 
 
                 if (columns.Contains("Federal_tax_withheld_"))
                 {
-                    row["Federal_tax_withheld_"] = dataItem.Federal_tax_withheld_;
+                    row["Federal_tax_withheld_"] = dataItem.Federal_tax_withheld_?.ToString(CultureInfo.InvariantCulture);
                 }
 
 
