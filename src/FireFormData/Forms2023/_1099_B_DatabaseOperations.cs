@@ -163,9 +163,9 @@ namespace FireFormData.Forms2023
         private List<I_1099_B> ChangeListType(List<object> objects)
         {
             Type type = typeof(I_1099_B);
-            List<I_1099_B> comboBases = objects.Where(q => type.IsAssignableFrom(q.GetType()))
+            List<I_1099_B> operableItems = objects.Where(q => type.IsAssignableFrom(q.GetType()))
                 .Select(q => (I_1099_B)q).ToList();
-            return comboBases;
+            return operableItems;
         }
 
         /// <summary>
@@ -174,8 +174,8 @@ namespace FireFormData.Forms2023
         public List<object> ExtractOperableItems(List<object> objects)
         {
             Type type = typeof(I_1099_B);
-            List<object> comboBases = objects.Where(q => type.IsAssignableFrom(q.GetType())).ToList();
-            return comboBases;
+            List<object> operableItems = objects.Where(q => type.IsAssignableFrom(q.GetType())).ToList();
+            return operableItems;
         }
 
 
@@ -253,13 +253,13 @@ namespace FireFormData.Forms2023
                             // map; a row that is not raises an exception that the catch turns into
                             // a failed result. Objects filled before that row keep their new
                             // values. Input items with no matching table row are left unchanged.
-                            I_1099_B tree = FindDataObjectUsingDataRow(row);
-                            if (tree == null)
+                            I_1099_B dataObject = FindDataObjectUsingDataRow(row);
+                            if (dataObject == null)
                             {
                                 throw new Exception("Value not found when mapping results");
                             }
 
-                            FillObjectFromDataRow(row, tree);
+                            FillObjectFromDataRow(row, dataObject);
                         }
                     }
 
