@@ -731,9 +731,8 @@ namespace FireFormData.Forms2023
             // a missing payer TIN it reads { "PAYERS_TIN_":"This field is required.",
             // "isPayerValid":"false", "form":"This field is required." }. With no failures
             // errorJson is empty, the string is "{  }" and the valid flag stays true.
-            string message1 = $"{{ {string.Join(", ", errorJson)} }}";
-            ValidationResult validationResult = new ValidationResult(Id, overAllIsFormValid, message1);
-            return validationResult;
+            string summary = $"{{ {string.Join(", ", errorJson)} }}";
+            return new ValidationResult(Id, overAllIsFormValid, summary);
         }
 
 
