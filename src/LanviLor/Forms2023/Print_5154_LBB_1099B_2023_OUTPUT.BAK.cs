@@ -128,7 +128,7 @@ namespace LanviLor.Forms2023
                         foreach (FieldData fieldData in entry)
                         {
                             FieldData newFd = fieldData.Clone();
-                            if (newFd.Name.Contains("#") == true)
+                            if (newFd.Name.Contains("#"))
                             {
                                 newFd.Name += formNo;
                             }
@@ -155,7 +155,7 @@ namespace LanviLor.Forms2023
                     foreach (FieldData fieldData in entry)
                     {
                         FieldData newFd = fieldData.Clone();
-                        if (newFd.Name.Contains("#") == true)
+                        if (newFd.Name.Contains("#"))
                         {
                             newFd.Name += formNo;
                         }

@@ -127,7 +127,7 @@ namespace LanviLor.Forms2023
                         foreach (FieldData fieldData in entry)
                         {
                             FieldData newFd = fieldData.Clone();
-                            if (newFd.Name.Contains("#") == true)
+                            if (newFd.Name.Contains("#"))
                             {
                                 newFd.Name += formNo;
                             }
@@ -152,7 +152,7 @@ namespace LanviLor.Forms2023
                     foreach (FieldData fieldData in entry)
                     {
                         FieldData newFd = fieldData.Clone();
-                        if (newFd.Name.Contains("#") == true)
+                        if (newFd.Name.Contains("#"))
                         {
                             newFd.Name += formNo;
                         }

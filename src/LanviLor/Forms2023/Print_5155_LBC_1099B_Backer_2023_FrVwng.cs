@@ -67,7 +67,7 @@ namespace LanviLor.Forms2023
             // Printable kind gives every form its own page; otherwise forms are packed
             // FORMS_PER_PAGE to a page.
             List<List<FieldData>> dataToPrint = this.FillFormsData(data, FORMS_PER_PAGE,
-                 parameters.FormKind == PrintParameters.FormKindEnum.Printable ? true : false, parameters.DefaultData);
+                 parameters.FormKind == PrintParameters.FormKindEnum.Printable, parameters.DefaultData);
 
             Assembly _assembly;
             Stream _imageStream;
@@ -121,8 +121,8 @@ namespace LanviLor.Forms2023
             }
 
 
-            List<List<FieldData>> dataToPrint = this.FillFormsData(data, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Printable
-                ? true : false, parameters.DefaultData);
+            List<List<FieldData>> dataToPrint = this.FillFormsData(data, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Printable,
+                parameters.DefaultData);
 
             Assembly _assembly;
             Stream _imageStream;

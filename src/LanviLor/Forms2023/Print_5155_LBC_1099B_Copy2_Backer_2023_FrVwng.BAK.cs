@@ -131,7 +131,7 @@ namespace LanviLor.Forms2023
                         foreach (FieldData fieldData in entry)
                         {
                             FieldData newFd = fieldData.Clone();
-                            if (newFd.Name.Contains("#") == true)
+                            if (newFd.Name.Contains("#"))
                             {
                                 newFd.Name += formNo;
                             }
@@ -156,7 +156,7 @@ namespace LanviLor.Forms2023
                     foreach (FieldData fieldData in entry)
                     {
                         FieldData newFd = fieldData.Clone();
-                        if (newFd.Name.Contains("#") == true)
+                        if (newFd.Name.Contains("#"))
                         {
                             newFd.Name += formNo;
                         }
