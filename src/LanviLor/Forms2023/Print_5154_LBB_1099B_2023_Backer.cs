@@ -64,9 +64,8 @@ public class Print_5154_LBB_1099B_2023_Backer : IPrint
 
         data = FillFormsData(data, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Original, parameters.DefaultData);
 
-        Assembly _assembly = Assembly.GetExecutingAssembly();
         // Returns null if no embedded resource has exactly this name.
-        Stream resource = _assembly.GetManifestResourceStream(RESOURCE_NAME);
+        Stream resource = Assembly.GetExecutingAssembly().GetManifestResourceStream(RESOURCE_NAME);
         Generate g = new Generate(resource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.SSA_2881);
 
         foreach (List<FieldData> row in data)
@@ -104,8 +103,7 @@ public class Print_5154_LBB_1099B_2023_Backer : IPrint
 
         data = FillFormsData(data, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Original, parameters.DefaultData);
 
-        Assembly _assembly = Assembly.GetExecutingAssembly();
-        Stream resource = _assembly.GetManifestResourceStream(RESOURCE_NAME);
+        Stream resource = Assembly.GetExecutingAssembly().GetManifestResourceStream(RESOURCE_NAME);
         Generate g = new Generate(resource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.SSA_2881);
 
         foreach (List<FieldData> row in data)

@@ -69,14 +69,11 @@ namespace LanviLor.Forms2023
             List<List<FieldData>> dataToPrint = this.FillFormsData(data, FORMS_PER_PAGE,
                  parameters.FormKind == PrintParameters.FormKindEnum.Printable, parameters.DefaultData);
 
-            Assembly _assembly;
-            Stream _imageStream;
-            _assembly = Assembly.GetExecutingAssembly();
-            _imageStream = _assembly.GetManifestResourceStream(RESOURCE_NAME);
+            Stream template = Assembly.GetExecutingAssembly().GetManifestResourceStream(RESOURCE_NAME);
 
 
             //Generates PDF based on data extracted from objects provided
-            Generate generator = new Generate(_imageStream, parameters.IsDraft, parameters.PrintType ==
+            Generate generator = new Generate(template, parameters.IsDraft, parameters.PrintType ==
                 PrintParameters.PrintTypeEnum.Copy);
 
             foreach (List<FieldData> pagedata in dataToPrint)
@@ -124,12 +121,9 @@ namespace LanviLor.Forms2023
             List<List<FieldData>> dataToPrint = this.FillFormsData(data, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Printable,
                 parameters.DefaultData);
 
-            Assembly _assembly;
-            Stream _imageStream;
-            _assembly = Assembly.GetExecutingAssembly();
-            _imageStream = _assembly.GetManifestResourceStream(RESOURCE_NAME);
+            Stream template = Assembly.GetExecutingAssembly().GetManifestResourceStream(RESOURCE_NAME);
 
-            Generate generator = new Generate(_imageStream, parameters.IsDraft, parameters.PrintType ==
+            Generate generator = new Generate(template, parameters.IsDraft, parameters.PrintType ==
                 PrintParameters.PrintTypeEnum.Copy);
 
             foreach (List<FieldData> pagedata in dataToPrint)
